@@ -1,3 +1,4 @@
+using DEVMODE1 = SetResolution.Program.DEVMODE;
 using System.Runtime.InteropServices;
 
 /// <summary>

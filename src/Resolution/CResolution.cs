@@ -1,3 +1,4 @@
+using DEVMODE1 = SetResolution.Program.DEVMODE;
 using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;

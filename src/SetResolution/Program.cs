@@ -71,7 +71,7 @@ namespace SetResolution
             public int dmPelsWidth;
             public int dmPelsHeight;
             public int dmDisplayFlags;
-            public int dmDisplayhzuency;
+            public int dmDisplayFrequency;
             public int dmICMMethod;
             public int dmICMIntent;
             public int dmMediaType;
@@ -134,7 +134,7 @@ namespace SetResolution
             {
                 KeyLog.dbgPrint(vDevMode.dmPelsWidth + "x" + vDevMode.dmPelsHeight
                     + "\tBits: " + vDevMode.dmBitsPerPel + "\thzuency:" +
-                    vDevMode.dmDisplayhzuency);
+                    vDevMode.dmDisplayFrequency);
 
                 if (vDevMode.dmPelsWidth > maxHor)
                 {
