@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.Win32;
 using Resolution;
 using Xunit;
@@ -59,13 +60,18 @@ namespace SetResolution.Tests
         }
 
         [Fact]
-        public void doWorkSetsTheMonitorsPreferredMode()
+        public void doWorkSetsTheMonitorsPreferredModeAndKeepsLogging()
         {
             workIn(true, "1024x768@75\n1920x1080@60\n800x600@60 *\n");
             new Program().doWork();
             assertMode(1920, 1080, 60);
             Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\AlririoUtil\SetResolution\EDIDResult"));
             Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\AlririoUtil\SetResolution\EDIDContent"));
+
+            var log = KeyLog.logKey.GetValueNames().OrderBy(n => n).Select(n => (string)KeyLog.logKey.GetValue(n)).ToList();
+            var afterClean = log.Skip(log.FindIndex(l => l.StartsWith("clean  node"))).ToList();
+            Assert.Contains("1920x1080with60hz", afterClean);
+            Assert.Contains(afterClean, l => l.StartsWith("End program time :"));
         }
 
         [Fact]

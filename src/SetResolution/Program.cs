@@ -356,8 +356,6 @@ namespace SetResolution
                     //delete content
                     rootKey.DeleteSubKeyTree("EDIDResult");
                 }
-
-                rootKey.Close();
             }
             catch (Exception e)
             {
