@@ -63,10 +63,11 @@ namespace SetResolution.Tests
         public void doWorkSetsTheMonitorsPreferredModeAndKeepsLogging()
         {
             workIn(true, "1024x768@75\n1920x1080@60\n800x600@60 *\n");
-            new Program().doWork();
+            Program p = new Program();
+            p.doWork();
             assertMode(1920, 1080, 60);
-            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\AlririoUtil\SetResolution\EDIDResult"));
-            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\AlririoUtil\SetResolution\EDIDContent"));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(p.szEDIDResult));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(p.szEDIDContent));
 
             var log = KeyLog.logKey.GetValueNames().OrderBy(n => n).Select(n => (string)KeyLog.logKey.GetValue(n)).ToList();
             var afterClean = log.Skip(log.FindIndex(l => l.StartsWith("clean  node"))).ToList();
