@@ -1,8 +1,9 @@
 /*
  * Stand-in for the video card and its driver (user32/kernel32 display calls), built as
- * libuser32.so. One display; its modes are the lines of display-modes.txt in the working
- * directory, "WIDTHxHEIGHT@HZ", 32-bit colour, the current one followed by " *".
- * No file means a card that is not ready.
+ * libuser32.so. The modes of \\.\DISPLAY1 are the lines of display-modes.txt in the working
+ * directory, "WIDTHxHEIGHT@HZ", 32-bit colour, the current one followed by " *"; those of another
+ * display, such as \\.\DISPLAY2, are in display-modes-DISPLAY2.txt.
+ * No file means a display that is not ready.
  */
 #include <stdio.h>
 #include <string.h>
@@ -16,14 +17,26 @@
 #define DISP_CHANGE_BADMODE -2
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_NO_MORE_FILES 18
+#define ERROR_INVALID_PARAMETER 87
+#define DEVMODE_SIZE 156
 
 typedef struct { int w, h, hz, current; } Mode;
 
 static int lastError = 0;
 
-static int readModes(Mode *modes)
+/* No name, or \\.\DISPLAY1, is the primary display. */
+static const char *modesFile(const char *deviceName, char *file, size_t size)
 {
-    FILE *f = fopen(MODES_FILE, "r");
+    const char *name = deviceName == NULL ? NULL : strrchr(deviceName, '\\');
+    if (name == NULL || strcmp(name + 1, "DISPLAY1") == 0)
+        return MODES_FILE;
+    snprintf(file, size, "display-modes-%s.txt", name + 1);
+    return file;
+}
+
+static int readModes(const char *file, Mode *modes)
+{
+    FILE *f = fopen(file, "r");
     char line[128];
     int n = 0;
     if (f == NULL)
@@ -43,7 +56,8 @@ static int readModes(Mode *modes)
     return n;
 }
 
-/* DEVMODE offsets of the ANSI layout: dmBitsPerPel, dmPelsWidth, dmPelsHeight, dmDisplayFrequency. */
+/* DEVMODE offsets of the ANSI layout: dmSize 36, and dmBitsPerPel, dmPelsWidth, dmPelsHeight,
+   dmDisplayFrequency. */
 static void fillMode(char *devMode, const Mode *m)
 {
     short bits = 32;
@@ -56,9 +70,17 @@ static void fillMode(char *devMode, const Mode *m)
 int EnumDisplaySettings(const char *deviceName, int modeNum, char *devMode)
 {
     Mode modes[MAX_MODES];
-    int n = readModes(modes), i;
+    char file[64];
+    short size;
+    int n = readModes(modesFile(deviceName, file, sizeof file), modes), i;
     if (n < 0)
         return 0;
+    memcpy(&size, devMode + 36, sizeof size);
+    if (size != DEVMODE_SIZE)
+    {
+        lastError = ERROR_INVALID_PARAMETER;
+        return 0;
+    }
     for (i = 0; i < n; i++)
         if (modeNum == ENUM_CURRENT_SETTINGS ? modes[i].current : i == modeNum)
         {
@@ -69,10 +91,10 @@ int EnumDisplaySettings(const char *deviceName, int modeNum, char *devMode)
     return 0;
 }
 
-int ChangeDisplaySettings(const char *devMode, int flags)
+static int changeMode(const char *file, const char *devMode, int flags)
 {
     Mode modes[MAX_MODES];
-    int n = readModes(modes), i, found = -1, w, h, hz;
+    int n = readModes(file, modes), i, found = -1, w, h, hz;
     FILE *f;
     memcpy(&w, devMode + 108, sizeof w);
     memcpy(&h, devMode + 112, sizeof h);
@@ -84,7 +106,7 @@ int ChangeDisplaySettings(const char *devMode, int flags)
         return DISP_CHANGE_BADMODE;
     if (flags & CDS_TEST)
         return 0;
-    f = fopen(MODES_FILE, "w");
+    f = fopen(file, "w");
     if (f == NULL)
         return DISP_CHANGE_FAILED;
     for (i = 0; i < n; i++)
@@ -93,10 +115,16 @@ int ChangeDisplaySettings(const char *devMode, int flags)
     return 0;
 }
 
+int ChangeDisplaySettings(const char *devMode, int flags)
+{
+    return changeMode(MODES_FILE, devMode, flags);
+}
+
 int ChangeDisplaySettingsEx(const char *deviceName, const char *devMode, const char *hwnd,
     int flags, const char *param)
 {
-    return ChangeDisplaySettings(devMode, flags);
+    char file[64];
+    return changeMode(modesFile(deviceName, file, sizeof file), devMode, flags);
 }
 
 int GetLastError(void)

@@ -55,6 +55,8 @@ namespace SetResolution.Tests
             workIn(false, null);
             Program p = new Program();
             Assert.False(p.checkVedioCardIsReady());
+            workIn(false, "800x600@60 *\n");
+            Assert.True(p.checkVedioCardIsReady());
             Assert.False(p.checkEnd(49));
             Assert.True(p.checkEnd(50));
         }
@@ -72,6 +74,7 @@ namespace SetResolution.Tests
             var log = KeyLog.logKey.GetValueNames().OrderBy(n => n).Select(n => (string)KeyLog.logKey.GetValue(n)).ToList();
             var afterClean = log.Skip(log.FindIndex(l => l.StartsWith("clean  node"))).ToList();
             Assert.Contains("1920x1080with60hz", afterClean);
+            Assert.Contains("800x600\tBits: 32\thzuency:60", afterClean);
             Assert.Contains(afterClean, l => l.StartsWith("End program time :"));
         }
 
@@ -101,12 +104,14 @@ namespace SetResolution.Tests
         }
 
         [Fact]
-        public void setResOnANamedDisplayAppliesOnlyOfferedModes()
+        public void setResOnANamedDisplayAppliesOnlyOfferedModesThere()
         {
             workIn(false, "1024x768@75\n1280x1024@60\n800x600@60 *\n");
+            File.WriteAllText("display-modes-DISPLAY2.txt", "1024x768@75\n1280x1024@60 *\n");
             CResolution res = new CResolution();
-            Assert.True(res.setRes(@"\\.\DISPLAY2", 1280, 1024, 60));
-            assertMode(1280, 1024, 60);
+            Assert.True(res.setRes(@"\\.\DISPLAY2", 1024, 768, 75));
+            Assert.StartsWith("1024x768@75 *", File.ReadAllText("display-modes-DISPLAY2.txt"));
+            assertMode(800, 600, 60);
             Assert.False(res.setRes(@"\\.\DISPLAY2", 1920, 1080, 60));
         }
 

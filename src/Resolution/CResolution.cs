@@ -14,7 +14,8 @@ namespace Resolution
             {
                 Screen PrimaryScreen = Screen.PrimaryScreen;
                 DEVMODE1 vDevMode = new DEVMODE1();
-                if (0 != User_32.EnumDisplaySettings(null, User_32.ENUM_CURRENT_SETTINGS, ref vDevMode))
+                vDevMode.dmSize = (short)Marshal.SizeOf(vDevMode);
+                if (0 != User_32.EnumDisplaySettings(deviceName, User_32.ENUM_CURRENT_SETTINGS, ref vDevMode))
                 {
                     vDevMode.dmPelsWidth = hor;
                     vDevMode.dmPelsHeight = ver;
@@ -22,9 +23,9 @@ namespace Resolution
                     // just read had.
                     vDevMode.dmBitsPerPel = 32;
                     vDevMode.dmDisplayFrequency = hz;
-                    // Applies the mode to the first display name first. Only on success is the
-                    // same mode applied again to deviceName.
-                    int iRet = User_32.ChangeDisplaySettingsEx(@"\\.\DISPLAY1", ref vDevMode, null, User_32.CDS_UPDATEREGISTRY, null);
+                    // Applies the mode to deviceName. Only on success is the same mode applied
+                    // again.
+                    int iRet = User_32.ChangeDisplaySettingsEx(deviceName, ref vDevMode, null, User_32.CDS_UPDATEREGISTRY, null);
 
                     SetResolution.KeyLog.dbgPrint(deviceName + " ChangeDisplaySettingsEx " + hor + "x" + ver + " " + hz + "Hz return code:" + iRet);
                     if (User_32.DISP_CHANGE_FAILED == iRet)

@@ -16,12 +16,12 @@ namespace SetResolution
         {
             try
             {
+                if (logKey == null)
+                    getKey();
+
                 // The value name is this counter padded to four digits, for example line 7 is
                 // stored as "0007".
                 logLineCount++;
-
-                if (logKey == null)
-                    getKey();
 
                 if (logKey != null)
                     logKey.SetValue(logLineCount.ToString("0000"), msg);

@@ -124,6 +124,7 @@ namespace SetResolution
         {
             // list all of the support resolution in this card
             DEVMODE vDevMode = new DEVMODE();
+            vDevMode.dmSize = (short)Marshal.SizeOf(vDevMode);
             string name = @"\\.\DISPLAY1";
 
             int i = 0;
@@ -155,6 +156,7 @@ namespace SetResolution
             try
             {
                 DEVMODE vDevMode = new DEVMODE();
+                vDevMode.dmSize = (short)Marshal.SizeOf(vDevMode);
                 string name = @"\\.\DISPLAY1";
 
                 // to be sure that the Video Card is ready
@@ -232,6 +234,7 @@ namespace SetResolution
                 proc.StartInfo.CreateNoWindow = true;
                 DeleteResultKey(); // clean result key
                 proc.Start();
+                proc.Close();
             }
             catch (Exception e)
             {
@@ -296,6 +299,7 @@ namespace SetResolution
 
                 RegistryKey tgtKey2 = softKey.OpenSubKey("EDIDResult");
                 Object tmpEDIDValue = tgtKey2.GetValue("hor");
+                tgtKey2.Close();
                 // The cast needs a string (REG_SZ) value. A DWORD value would throw here and count
                 // as failure.
                 String value = (string)tmpEDIDValue;
@@ -328,6 +332,7 @@ namespace SetResolution
                 // to the caller.
                 KeyLog.dbgPrint(softKey.GetValue(valueName[i]).ToString());
             }
+            softKey.Close();
         }
         public void DeleteResultKey()
         {
@@ -389,6 +394,7 @@ namespace SetResolution
                 tmpEDIDValue = softKey.GetValue("hz");
                 value = tmpEDIDValue.ToString();
                 res.hz = int.Parse(value);
+                softKey.Close();
 
                 return (res);
             }
@@ -639,6 +645,7 @@ namespace SetResolution
                 //List the resolution this Eng Max support
                 {
                     DEVMODE vDevMode = new DEVMODE();
+                    vDevMode.dmSize = (short)Marshal.SizeOf(vDevMode);
                     string name = @"\\.\DISPLAY1";
                     double rate = 0;
                     i = 0;
