@@ -1,8 +1,8 @@
-using DEVMODE1 = SetResolution.Program.DEVMODE;
+using DEVMODE = SetResolution.Program.DEVMODE;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// P/Invoke wrappers over user32 and kernel32 display calls, all working on DEVMODE1, plus the
+/// P/Invoke wrappers over user32 and kernel32 display calls, all working on DEVMODE, plus the
 /// status codes the callers compare against.
 /// </summary>
 class User_32
@@ -10,17 +10,17 @@ class User_32
     [DllImport("user32.dll", EntryPoint = "EnumDisplaySettings")]
 
     public static extern int EnumDisplaySettings(string deviceName
-        , int modeNum,  ref DEVMODE1 devMode);
+        , int modeNum,  ref DEVMODE devMode);
 
     [DllImport("user32.dll", EntryPoint = "ChangeDisplaySettings")]
 
-    public static extern int ChangeDisplaySettings(ref DEVMODE1 devMode
+    public static extern int ChangeDisplaySettings(ref DEVMODE devMode
         , int flags);
 
     [DllImport("user32.dll", EntryPoint = "ChangeDisplaySettingsEx")]
 
     public static extern int ChangeDisplaySettingsEx(string deviceName
-        , ref DEVMODE1 devMode, string hwnd
+        , ref DEVMODE devMode, string hwnd
         , int flags, string ss);
 
     [DllImport("kernel32.dll", EntryPoint = "GetLastError", SetLastError = true)]

@@ -1,4 +1,4 @@
-using DEVMODE1 = SetResolution.Program.DEVMODE;
+using DEVMODE = SetResolution.Program.DEVMODE;
 using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
@@ -6,14 +6,14 @@ namespace Resolution
 {
     class CResolution
     {
-        DEVMODE1 dm;
+        DEVMODE dm;
         public bool setRes(string deviceName, int hor,
                    int ver, int hz)
         {
             try
             {
                 Screen PrimaryScreen = Screen.PrimaryScreen;
-                DEVMODE1 vDevMode = new DEVMODE1();
+                DEVMODE vDevMode = new DEVMODE();
                 vDevMode.dmSize = (short)Marshal.SizeOf(vDevMode);
                 if (0 != User_32.EnumDisplaySettings(deviceName, User_32.ENUM_CURRENT_SETTINGS, ref vDevMode))
                 {
@@ -64,7 +64,7 @@ namespace Resolution
                 int dwModeNum = hor;
                 int dwHeight = ver;
 
-                DEVMODE1 vDevMode = new DEVMODE1();
+                DEVMODE vDevMode = new DEVMODE();
                 vDevMode.dmDeviceName = new String(new char[32]);
                 vDevMode.dmFormName = new String(new char[32]);
                 // dmSize must hold the marshalled struct size before EnumDisplaySettings fills it
@@ -112,7 +112,7 @@ namespace Resolution
         {
             try
             {
-                dm = new DEVMODE1();
+                dm = new DEVMODE();
                 dm.dmDeviceName = new String(new char[32]);
                 dm.dmFormName = new String(new char[32]);
                 dm.dmSize = (short)Marshal.SizeOf(dm);
