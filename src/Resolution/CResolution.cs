@@ -61,8 +61,6 @@ namespace Resolution
             try
             {
                 Screen PrimaryScreen = Screen.PrimaryScreen;
-                int dwModeNum = hor;
-                int dwHeight = ver;
 
                 DEVMODE vDevMode = new DEVMODE();
                 vDevMode.dmDeviceName = new String(new char[32]);
@@ -72,8 +70,8 @@ namespace Resolution
                 vDevMode.dmSize = (short)Marshal.SizeOf(vDevMode);
                 if (0 != User_32.EnumDisplaySettings(null, User_32.ENUM_CURRENT_SETTINGS, ref vDevMode))
                 {
-                    vDevMode.dmPelsWidth = dwModeNum;
-                    vDevMode.dmPelsHeight = dwHeight;
+                    vDevMode.dmPelsWidth = hor;
+                    vDevMode.dmPelsHeight = ver;
                     vDevMode.dmBitsPerPel = 32;
                     vDevMode.dmDisplayFrequency = hz;
                     // CDS_TEST only checks whether the mode would be accepted. The mode is applied

@@ -111,8 +111,7 @@ namespace SetResolution
         public string ToShortPathName(string strLongFileName)
         {
             StringBuilder shortFN = new StringBuilder(256);
-            int r = shortFN.Capacity;
-            GetShortPathName(strLongFileName, shortFN, r);
+            GetShortPathName(strLongFileName, shortFN, shortFN.Capacity);
             return shortFN.ToString();
         }
         /// <summary>
@@ -425,11 +424,6 @@ namespace SetResolution
             for (i = 0; i < iGetTimeMount; i++)
                 getEDIDResult[i] = new ResInfor();
 
-            ResInfor zeroResult = new ResInfor();
-            zeroResult.ver = 0;
-            zeroResult.hor = 0;
-            zeroResult.hz = 0;
-
             getEDIDResult[0] = new ResInfor();
 
             try
@@ -577,7 +571,7 @@ namespace SetResolution
             {
                 DeleteResultKey();
                 KeyLog.dbgPrint("GetMostAppearEDIDData find final data excep, return 0,0,0" + e.ToString());
-                return (zeroResult);
+                return (resZero);
             }
         }
 
@@ -673,7 +667,7 @@ namespace SetResolution
 
                     // If no mode was listed, this is 0/0, which gives NaN. NaN is not > 1.5, so
                     // the normal path is taken.
-                    rate = ((double)maxHor / (double)verAtMaxHor);
+                    rate = ((double)maxHor / verAtMaxHor);
 
                     // check the 8x5 or 4x3 rate
                     if (rate > 1.5) // 8x5
