@@ -290,7 +290,7 @@ namespace SetResolution
         {
             try
             {
-                RegistryKey softKey = Registry.CurrentUser.CreateSubKey(@"Software\AlririoUtil\SetResolution");
+                RegistryKey softKey = Registry.CurrentUser.CreateSubKey(szEDIDUtilRoot);
                 if (softKey is null)
                 {
                     return false;
