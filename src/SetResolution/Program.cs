@@ -507,21 +507,21 @@ namespace SetResolution
                 // sort result
                 for (i = 1; i < iGetTimeMount; i++)
                 {
-                    bool bNeedInsert = false;
+                    bool bExist = false;
                     for (j = 0; j < resultBarIndex; j++)
                     {
                         if (getEDIDResult[i].hor == resultBar[j].resValue.hor    // exist in resultBar
                             && getEDIDResult[i].ver == resultBar[j].resValue.ver
                             && getEDIDResult[i].hz == resultBar[j].resValue.hz)
                         {
-                            bNeedInsert = true;
+                            bExist = true;
                             break;
                         }
                     }
 
                     // After a break, j indexes the matching bucket. Without a break, j equals
                     // resultBarIndex.
-                    if (bNeedInsert) // the data is exist in resultBar array, reSortResult
+                    if (bExist) // the data is exist in resultBar array, reSortResult
                         resultBar[j].count++;
                     else
                     {
