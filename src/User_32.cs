@@ -21,7 +21,7 @@ class User_32
 
     public static extern int ChangeDisplaySettingsEx(string deviceName
         , ref DEVMODE devMode, string hwnd
-        , int flags, string ss);
+        , int flags, string lParam);
 
     [DllImport("kernel32.dll", EntryPoint = "GetLastError", SetLastError = true)]
 
